@@ -103,7 +103,7 @@ namespace GetResult
                         }
                         if (j == 0 && first == 0)
                         {
-                            if (keywordtime =="")
+                            if (!mtime.Success || Convert.ToDateTime(m.Groups[5].Value) > Convert.ToDateTime(mtime.Groups[1].Value))
                             {
                                 lasttime.Add(keyword + " " + m.Groups[5].Value + " " + m.Groups[1].Value);
                                 if (!File.Exists(path + "\\lasttime.txt"))
@@ -123,23 +123,6 @@ namespace GetResult
                                 xx.p = p;
                                 xx.now = m.Groups[1].Value;
                                 ThreadPool.QueueUserWorkItem(new WaitCallback(GetArticles), xx);
-                            }
-                            else if (mtime.Success && Convert.ToDateTime(m.Groups[5].Value) > Convert.ToDateTime(mtime.Groups[1].Value))
-                            {
-                                lasttime.Add(keyword + " " + m.Groups[5].Value + " " + m.Groups[1].Value);
-                                if (!File.Exists(path + "\\lasttime.txt"))
-                                {
-                                    File.Create(path + "\\lasttime.txt").Dispose();
-                                }
-                                FileStream fs = new FileStream(path + "\\lasttime.txt", FileMode.Create);
-                                StreamWriter m_streamWriter = new StreamWriter(fs, System.Text.Encoding.Default);
-                                foreach (string s in lasttime)
-                                {
-                                    m_streamWriter.Write(s + "\r\n");
-                                }
-                                m_streamWriter.Dispose();
-                                fs.Dispose();
-                                return;
                             }
                         }
                         else
@@ -234,9 +217,9 @@ namespace GetResult
                         return;
                     }
                     titlea = titlea.Replace('\\', ' ').Replace('/', ' ').Split('_')[0].Split('-')[0];
-                    if (!Directory.Exists(path + "\\" + tag))
+                    if (!Directory.Exists(Path.Combine(path, tag)))
                     {
-                        Directory.CreateDirectory(path + "\\" + tag);
+                        Directory.CreateDirectory(Path.Combine(path, tag));
                     }
                     if (Global.parm.xzs)
                     {

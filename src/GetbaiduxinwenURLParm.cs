@@ -1,0 +1,9 @@
+using Global;
+namespace GetResult
+{
+    public class GetbaiduxinwenURLParm
+    {
+        public Param1 p;
+        public string now;
+    }
+}
