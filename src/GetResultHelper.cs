@@ -58,7 +58,7 @@ namespace GetResult
                     Lock.state = "ok";
                 }
             }      
-            Match mtime = Regex.Match(keywordtime, keyword + "\\s(\\d{4}-\\d{1,2}-\\d{1,2}\\s\\d{2}:\\d{2})");
+            Match mtime = Regex.Match(keywordtime, Regex.Escape(keyword) + "\\s(\\d{4}-\\d{1,2}-\\d{1,2}\\s\\d{2}:\\d{2})");
             for (int j = 0; j < 760; j += 20)
             {
                 try
@@ -75,7 +75,7 @@ namespace GetResult
                     MatchCollection mc = Regex.Matches(html, "<a\\shref=\"(http(s)?://([\\w-]+\\.)+[\\w-]+(/[\\w- ./?%&=]*)?)\\s\"[\\s\\S]*?(\\d{4}-\\d{1,2}-\\d{1,2}\\s\\d{2}:\\d{2})</nobr></font><br><font");
                     foreach (Match m in mc)
                     {
-                        Match me = Regex.Match(keywordtime, keyword + "\\s" + m.Groups[5].Value + "\\s" + m.Groups[1].Value);
+                        Match me = Regex.Match(keywordtime, Regex.Escape(keyword) + "\\s" + m.Groups[5].Value + "\\s" + Regex.Escape(m.Groups[1].Value));
                         if (me.Success)
                         {
                             if (j == 0 && first == 0)
@@ -95,8 +95,8 @@ namespace GetResult
                                 fs.Dispose();
                             }
 
-                            count+= aaaUrl.Count;
-                            sum++;
+                            Interlocked.Add(ref count, aaaUrl.Count);
+                            Interlocked.Increment(ref sum);
                             logger.Debug("关键词“" + keyword + "“最后更新于" + m.Groups[5].Value + " URL为" + m.Groups[1].Value);
 
                             return;
@@ -122,6 +122,7 @@ namespace GetResult
                                 GetbaiduxinwenURLParm xx = new GetbaiduxinwenURLParm();
                                 xx.p = p;
                                 xx.now = m.Groups[1].Value;
+                                aaaUrl.Add(xx.now);
                                 ThreadPool.QueueUserWorkItem(new WaitCallback(GetArticles), xx);
                             }
                         }
@@ -131,6 +132,7 @@ namespace GetResult
                             GetbaiduxinwenURLParm xx = new GetbaiduxinwenURLParm();
                             xx.p = p;
                             xx.now = m.Groups[1].Value;
+                            aaaUrl.Add(xx.now);
                             ThreadPool.QueueUserWorkItem(new WaitCallback(GetArticles), xx);
                         }
 
@@ -148,8 +150,8 @@ namespace GetResult
                 }
                 #endregion
             }
-            count+= aaaUrl.Count;
-            sum++;
+            Interlocked.Add(ref count, aaaUrl.Count);
+            Interlocked.Increment(ref sum);
         }
         public void GetArticles(object px)
         {
@@ -165,9 +167,9 @@ namespace GetResult
             string path = param.path;
             string doccount = param.doccount;
             string keyword = param.url;
-            string codes=string.Empty;
+            string codes="gbk";
             #endregion
-            count = count - 1;
+            Interlocked.Decrement(ref count);
             #region 提取文章
             try
             {
@@ -175,6 +177,7 @@ namespace GetResult
                 wc.Encoding = System.Text.Encoding.GetEncoding("gbk");
                 wc.Headers.Add("User-Agent", "Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 5.1)");
                 string codea = wc.DownloadString(url);
+                wc.Dispose();
                 Match matchecode = Regex.Match(codea, "charset=\"?(.+?)\"");
                 if (matchecode.Success)
                 {
@@ -191,6 +194,7 @@ namespace GetResult
                         fullUrl = "http://" + fullUrl;
                     }
                     codea = wcs.DownloadString(url);//获取原码
+                    wcs.Dispose();
                 }
                 string ss = "<title>(.+?)</title>";//标题
                 Match matche1 = Regex.Match(codea, ss, RegexOptions.IgnoreCase);
@@ -216,25 +220,27 @@ namespace GetResult
                         logger.Error(url + "未能提取到正文线程号" + Thread.CurrentThread.GetHashCode());
                         return;
                     }
-                    titlea = titlea.Replace('\\', ' ').Replace('/', ' ').Split('_')[0].Split('-')[0];
+                    titlea = string.Join(" ", titlea.Replace('\\', ' ').Replace('/', ' ').Split(Path.GetInvalidFileNameChars())).Split('_')[0].Split('-')[0];
                     if (!Directory.Exists(Path.Combine(path, tag)))
                     {
                         Directory.CreateDirectory(Path.Combine(path, tag));
                     }
                     if (Global.parm.xzs)
                     {
-                        sb.Append(titlea + ",<br>" + title + "\r\n");
-                        sbsum++;
-                        if (sbsum > 30)
+                        lock (sb)
                         {
-                            using (StreamWriter sw = new StreamWriter(path + "\\" + tag + "\\" + append + ".csv", true, System.Text.Encoding.Default))
-                            {
-                                sw.Write(sb);
-                            }
-                            sb.Remove(0, sb.Length);
                             sb.Append(titlea + ",<br>" + title + "\r\n");
-                            sbsum = 0;
-                            append = append + 1;
+                            sbsum++;
+                            if (sbsum > 30)
+                            {
+                                using (StreamWriter sw = new StreamWriter(path + "\\" + tag + "\\" + append + ".csv", true, System.Text.Encoding.Default))
+                                {
+                                    sw.Write(sb);
+                                }
+                                sb.Remove(0, sb.Length);
+                                sbsum = 0;
+                                append = append + 1;
+                            }
                         }
                     }
                     else
@@ -248,7 +254,6 @@ namespace GetResult
                         StreamWriter m_streamWriter = new StreamWriter(fs, System.Text.Encoding.GetEncoding(codes));
                         m_streamWriter.Write(title);
                         m_streamWriter.Dispose();
-                        wc.Dispose();
                     }
             }
             catch (Exception ex)
@@ -257,7 +262,7 @@ namespace GetResult
                     + ex.Message.ToString() + "线程号" + Thread.CurrentThread.GetHashCode());
             }
             #endregion
-            sum--;
+            Interlocked.Decrement(ref sum);
         }
     }
 }

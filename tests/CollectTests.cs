@@ -88,6 +88,9 @@ namespace GetResult.Tests
             File.WriteAllText(page.Replace("robot", "new"), File.ReadAllText(page).Replace("2026-12-11 08:00", "2026-12-12 10:00").Replace("中学", "小学"));
             Assert.Equal(new[] { "教学机器人走进小学课堂.html" }, Collect("人工智能"));
             Assert.Contains("人工智能 2026-12-12 10:00 http://news2.example.org/tech/new.html", File.ReadAllText("lasttime.txt"));
+            File.WriteAllText(page + "?id=1", File.ReadAllText(page).Replace("2026-12-11 08:00", "2026-12-13 10:00").Replace("中学", "C++"));
+            Assert.Equal(new[] { "教学机器人走进中学课堂.html" }, Collect("人工智能", "C++"));
+            Assert.Empty(Collect("人工智能", "C++"));
         }
 
         [Fact]
