@@ -7,10 +7,10 @@ namespace GetMainContent
 {
     public class GetMainContentHelper
     {
-        public static string GetMainContent(string html, string good, string tag, string tagurl, bool inserttag, bool original, string keyword)
+        public static string GetMainContent(string html, string siteUrl, string tag, string tagurl, bool inserttag, bool original, string keyword)
         {
             string content = string.Join("<br>", TextExtractorHelper.GetText(html));
-            content = Regex.Replace(content, "(<img\\b[^>]*?\\ssrc=[\"']?)(?![\"']|https?:)/?", "${1}" + good + "/", RegexOptions.IgnoreCase);
+            content = Regex.Replace(content, "(<img\\b[^>]*?\\ssrc=[\"']?)(?![\"']|https?:)/?", "${1}" + siteUrl + "/", RegexOptions.IgnoreCase);
             if (original)
             {
                 MachiningHelper helper = new MachiningHelper();

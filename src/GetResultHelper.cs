@@ -17,7 +17,7 @@ namespace GetResult
     public class GetResultHelper
     {
         private ILog logger = log4net.LogManager.GetLogger(typeof(GetResultHelper));
-        private int append=0;
+        private int csvNumber=0;
         StringBuilder sb = new StringBuilder();
         private int sbsum = 0;
         public static int count = 0;
@@ -33,7 +33,7 @@ namespace GetResult
             int first = 0;
             string url = string.Empty;
             string html = string.Empty;
-            List<string> aaaUrl = new List<string>();
+            List<string> queuedUrls = new List<string>();
             #endregion
             #region 处理关键词
             string key = HttpUtility.UrlEncode(keyword, System.Text.Encoding.GetEncoding("gb2312"));
@@ -75,8 +75,8 @@ namespace GetResult
                     MatchCollection mc = Regex.Matches(html, "<a\\shref=\"(http(s)?://([\\w-]+\\.)+[\\w-]+(/[\\w- ./?%&=]*)?)\\s\"[\\s\\S]*?(\\d{4}-\\d{1,2}-\\d{1,2}\\s\\d{2}:\\d{2})</nobr></font><br><font");
                     foreach (Match m in mc)
                     {
-                        Match me = Regex.Match(keywordtime, Regex.Escape(keyword) + "\\s" + m.Groups[5].Value + "\\s" + Regex.Escape(m.Groups[1].Value));
-                        if (me.Success)
+                        Match recorded = Regex.Match(keywordtime, Regex.Escape(keyword) + "\\s" + m.Groups[5].Value + "\\s" + Regex.Escape(m.Groups[1].Value));
+                        if (recorded.Success)
                         {
                             if (j == 0 && first == 0)
                             {
@@ -95,7 +95,7 @@ namespace GetResult
                                 fs.Dispose();
                             }
 
-                            Interlocked.Add(ref count, aaaUrl.Count);
+                            Interlocked.Add(ref count, queuedUrls.Count);
                             Interlocked.Increment(ref sum);
                             logger.Debug("关键词“" + keyword + "“最后更新于" + m.Groups[5].Value + " URL为" + m.Groups[1].Value);
 
@@ -119,21 +119,21 @@ namespace GetResult
                                 m_streamWriter.Dispose();
                                 fs.Dispose();
                                 p.url = keyword;
-                                GetbaiduxinwenURLParm xx = new GetbaiduxinwenURLParm();
-                                xx.p = p;
-                                xx.now = m.Groups[1].Value;
-                                aaaUrl.Add(xx.now);
-                                ThreadPool.QueueUserWorkItem(new WaitCallback(GetArticles), xx);
+                                GetbaiduxinwenURLParm urlParm = new GetbaiduxinwenURLParm();
+                                urlParm.p = p;
+                                urlParm.now = m.Groups[1].Value;
+                                queuedUrls.Add(urlParm.now);
+                                ThreadPool.QueueUserWorkItem(new WaitCallback(GetArticles), urlParm);
                             }
                         }
                         else
                         {
                             p.url = keyword;
-                            GetbaiduxinwenURLParm xx = new GetbaiduxinwenURLParm();
-                            xx.p = p;
-                            xx.now = m.Groups[1].Value;
-                            aaaUrl.Add(xx.now);
-                            ThreadPool.QueueUserWorkItem(new WaitCallback(GetArticles), xx);
+                            GetbaiduxinwenURLParm urlParm = new GetbaiduxinwenURLParm();
+                            urlParm.p = p;
+                            urlParm.now = m.Groups[1].Value;
+                            queuedUrls.Add(urlParm.now);
+                            ThreadPool.QueueUserWorkItem(new WaitCallback(GetArticles), urlParm);
                         }
 
                         if (first == 0)
@@ -150,14 +150,14 @@ namespace GetResult
                 }
                 #endregion
             }
-            Interlocked.Add(ref count, aaaUrl.Count);
+            Interlocked.Add(ref count, queuedUrls.Count);
             Interlocked.Increment(ref sum);
         }
         public void GetArticles(object px)
         {
-            GetbaiduxinwenURLParm m = (GetbaiduxinwenURLParm)px;
-            Global.Param1 param = m.p;
-            String url = m.now;
+            GetbaiduxinwenURLParm urlParm = (GetbaiduxinwenURLParm)px;
+            Global.Param1 param = urlParm.p;
+            String url = urlParm.now;
             nowUrl = url;
             #region 参数
             string tag = param.tag;
@@ -167,7 +167,7 @@ namespace GetResult
             string path = param.path;
             string doccount = param.doccount;
             string keyword = param.url;
-            string codes="gbk";
+            string charset="gbk";
             #endregion
             Interlocked.Decrement(ref count);
             #region 提取文章
@@ -176,51 +176,51 @@ namespace GetResult
                 WebClient wc = new WebClient();
                 wc.Encoding = System.Text.Encoding.GetEncoding("gbk");
                 wc.Headers.Add("User-Agent", "Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 5.1)");
-                string codea = wc.DownloadString(url);
+                string html = wc.DownloadString(url);
                 wc.Dispose();
-                Match matchecode = Regex.Match(codea, "charset=\"?(.+?)\"");
-                if (matchecode.Success)
+                Match charsetMatch = Regex.Match(html, "charset=\"?(.+?)\"");
+                if (charsetMatch.Success)
                 {
-                    codes = matchecode.Groups[1].Value;
+                    charset = charsetMatch.Groups[1].Value;
                 }
-                if (codes != "gbk")
+                if (charset != "gbk")
                 {
                     WebClient wcs = new WebClient();
-                    wcs.Encoding = System.Text.Encoding.GetEncoding(codes);
+                    wcs.Encoding = System.Text.Encoding.GetEncoding(charset);
                     wcs.Headers.Add("User-Agent", "Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 5.1)");
                     string fullUrl = url;
                     if (!fullUrl.Contains("http://"))
                     {
                         fullUrl = "http://" + fullUrl;
                     }
-                    codea = wcs.DownloadString(url);//获取原码
+                    html = wcs.DownloadString(url);//获取原码
                     wcs.Dispose();
                 }
-                string ss = "<title>(.+?)</title>";//标题
-                Match matche1 = Regex.Match(codea, ss, RegexOptions.IgnoreCase);
-                string titlea = string.Empty;
-                if (matche1.Success)
+                string titlePattern = "<title>(.+?)</title>";//标题
+                Match titleMatch = Regex.Match(html, titlePattern, RegexOptions.IgnoreCase);
+                string title = string.Empty;
+                if (titleMatch.Success)
                 {
-                    titlea = matche1.Groups[1].Value;
+                    title = titleMatch.Groups[1].Value;
                
-                    string aa = titlea.Replace('\\',' ').Replace('/', ' ').Replace(' ', ' ');
+                    string aa = title.Replace('\\',' ').Replace('/', ' ').Replace(' ', ' ');
                     string aa11 = aa.Split('_')[0];
                     string aa12 = aa11.Split('-')[0];
-                    titlea = aa12;
+                    title = aa12;
                     Machining.MachiningHelper helper = new Machining.MachiningHelper();
-                    titlea = helper.TitleOriginal(titlea);
+                    title = helper.TitleOriginal(title);
                 }
                 else
                 {
                     return;
                 }
-                string good = Regex.Match(url, "(http://.+?)(/|\\?)").Groups[1].Value;
-                string title = GetMainContent.GetMainContentHelper.GetMainContent(codea, good,tag,tagurl,inserttag,original,keyword);
-                    if (title.Length < 300) {
+                string siteUrl = Regex.Match(url, "(http://.+?)(/|\\?)").Groups[1].Value;
+                string content = GetMainContent.GetMainContentHelper.GetMainContent(html, siteUrl,tag,tagurl,inserttag,original,keyword);
+                    if (content.Length < 300) {
                         logger.Error(url + "未能提取到正文线程号" + Thread.CurrentThread.GetHashCode());
                         return;
                     }
-                    titlea = string.Join(" ", titlea.Replace('\\', ' ').Replace('/', ' ').Split(Path.GetInvalidFileNameChars())).Split('_')[0].Split('-')[0];
+                    title = string.Join(" ", title.Replace('\\', ' ').Replace('/', ' ').Split(Path.GetInvalidFileNameChars())).Split('_')[0].Split('-')[0];
                     if (!Directory.Exists(Path.Combine(path, tag)))
                     {
                         Directory.CreateDirectory(Path.Combine(path, tag));
@@ -229,17 +229,17 @@ namespace GetResult
                     {
                         lock (sb)
                         {
-                            sb.Append(titlea + ",<br>" + title + "\r\n");
+                            sb.Append(title + ",<br>" + content + "\r\n");
                             sbsum++;
                             if (sbsum > 30)
                             {
-                                using (StreamWriter sw = new StreamWriter(path + "\\" + tag + "\\" + append + ".csv", true, System.Text.Encoding.Default))
+                                using (StreamWriter sw = new StreamWriter(path + "\\" + tag + "\\" + csvNumber + ".csv", true, System.Text.Encoding.Default))
                                 {
                                     sw.Write(sb);
                                 }
                                 sb.Remove(0, sb.Length);
                                 sbsum = 0;
-                                append = append + 1;
+                                csvNumber = csvNumber + 1;
                             }
                         }
                     }
@@ -250,9 +250,9 @@ namespace GetResult
                         {
                             suffix = ".txt";
                         }
-                        FileStream fs = new FileStream(path + "\\" + tag + "\\" + titlea + suffix, FileMode.Create);
-                        StreamWriter m_streamWriter = new StreamWriter(fs, System.Text.Encoding.GetEncoding(codes));
-                        m_streamWriter.Write(title);
+                        FileStream fs = new FileStream(path + "\\" + tag + "\\" + title + suffix, FileMode.Create);
+                        StreamWriter m_streamWriter = new StreamWriter(fs, System.Text.Encoding.GetEncoding(charset));
+                        m_streamWriter.Write(content);
                         m_streamWriter.Dispose();
                     }
             }
