@@ -67,11 +67,6 @@ namespace GetResult
                     wc.Headers.Add("User-Agent", "Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 5.1)");
                     wc.Encoding = System.Text.Encoding.GetEncoding("gb2312");
                     html = wc.DownloadString(url);//获取原码
-                    Match matche = Regex.Match(html, "id=\"ecad\"([\\s\\S]*)class=\"pg\"");
-                    if (matche.Success)
-                    {
-                        string abc = matche.Groups[1].Value;
-                    }
                     MatchCollection mc = Regex.Matches(html, "<a\\shref=\"(http(s)?://([\\w-]+\\.)+[\\w-]+(/[\\w- ./?%&=]*)?)\\s\"[\\s\\S]*?(\\d{4}-\\d{1,2}-\\d{1,2}\\s\\d{2}:\\d{2})</nobr></font><br><font");
                     foreach (Match m in mc)
                     {
